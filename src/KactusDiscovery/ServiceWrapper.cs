@@ -1,0 +1,19 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Opens a session channel of contract T to the application server at
+    /// net.tcp://{host}:{port}/{contract name}, over NetTcpBinding without security.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public ServiceWrapper(string host, string port)
+        {
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
+            Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address).CreateChannel();
+        }
+
+        public T Channel { get; private set; }
+    }
+}
