@@ -11,6 +11,8 @@ using KEdObDiaBD.ServiceReference;
 
 namespace AppServer
 {
+    // Mono sends a FaultException's own message only when exception details are included in faults.
+    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
     public class AppServer : IKEdObDiaWCF
     {
         class Provider
