@@ -53,11 +53,18 @@ namespace KEdObDiaBD.Tests
             return client.ProgramLogin(new object[] { user, "clave" }, out dataOut, out error);
         }
 
-        /// <summary>Closes the host, which drops the client's channel, and opens a new one on the same port.</summary>
-        void DropChannel()
+        /// <summary>
+        /// Signs in as user, then closes the host, which drops the client's channel, and opens a new one on
+        /// the same port. Returns the server's login count before the drop.
+        /// </summary>
+        int LoginAndDropChannel(string user)
         {
+            object dataOut;
+            string error;
+            Login(user, out dataOut, out error);
             host.Close();
             host = AppServer.AppServer.Open(port);
+            return AppServer.AppServer.Logins;
         }
 
         [Fact]
@@ -214,12 +221,9 @@ namespace KEdObDiaBD.Tests
         [Fact]
         public void DroppedChannel_RetryingCallReconnectsAndReplaysLogin()
         {
+            int logins = LoginAndDropChannel("ana");
             object dataOut;
             string error;
-            Login("ana", out dataOut, out error);
-            int logins = AppServer.AppServer.Logins;
-            DropChannel();
-
             Assert.Equal(1, client.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
             Assert.Equal(logins + 1, AppServer.AppServer.Logins);
         }
@@ -227,11 +231,7 @@ namespace KEdObDiaBD.Tests
         [Fact]
         public void DroppedChannel_RefusedReplayedLogin_RaisesCOMExceptionWithServerText()
         {
-            object dataOut;
-            string error;
-            Login("", out dataOut, out error);
-            DropChannel();
-
+            LoginAndDropChannel("");
             int recsOut;
             object parameters = "", ownerData = null;
             Assert.Equal("Login refused: the user is empty", Assert.Throws<COMException>(
@@ -241,12 +241,8 @@ namespace KEdObDiaBD.Tests
         [Fact]
         public void DroppedChannel_NonRetryingCallsRaiseCOMException()
         {
+            int logins = LoginAndDropChannel("ana");
             object dataOut;
-            string error;
-            Login("ana", out dataOut, out error);
-            int logins = AppServer.AppServer.Logins;
-            DropChannel();
-
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
                 Assert.Throws<COMException>(() => client.Generic(new object[] { 1 }, out dataOut)).Message);
             object parameters = "", ownerData = null;

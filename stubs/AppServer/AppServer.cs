@@ -100,7 +100,7 @@ namespace AppServer
         {
             Provider provider = Find(ProviderName);
             RecsOut = Count;
-            OwnerData = CommandText + "/" + Describe(Params);
+            OwnerData = (CommandText ?? "null") + "/" + Describe(Params);
             lock (provider) { return provider.Packet; }
         }
 
