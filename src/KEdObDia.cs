@@ -44,8 +44,8 @@ namespace
 
 
         /// <summary>
-        /// On a communication failure or timeout this reconnects and retries once. A failure in the
-        /// retry is not caught here and leaves as the raw WCF exception, not as a COMException.
+        /// This method never retries, since the server may have applied the delta before the failure.
+        /// Both communication failures and timeouts are returned to the client as COM errors.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -61,19 +61,13 @@ namespace
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ce)
             {
-                InicializaServer();
-                object lbdata = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lbdata == null) { return System.DBNull.Value; }
-                return lbdata;
+                throw new COMException(ce.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                InicializaServer();
-                object lbdata = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lbdata == null) { return System.DBNull.Value; }
-                return lbdata;
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -520,8 +514,8 @@ namespace
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, this reconnects and retries once on a communication failure or
-        /// timeout. The cast is repeated because the first attempt's local went out of scope.
+        /// Like AS_ApplyUpdates, this never retries, since the server may have run the statement
+        /// before the failure.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -539,25 +533,13 @@ namespace
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ce)
             {
-                InicializaServer();
-                Object[] lbDatos = (Object[])pDataIN;
-                object[] lbpDataOUT;
-
-                int lnresult = com.EjecutarSQL(lbDatos, out lbpDataOUT, out pStError);
-                pDataOUT = lbpDataOUT;
-                return lnresult;
+                throw new COMException(ce.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                InicializaServer();
-                Object[] lbDatos = (Object[])pDataIN;
-                object[] lbpDataOUT;
-
-                int lnresult = com.EjecutarSQL(lbDatos, out lbpDataOUT, out pStError);
-                pDataOUT = lbpDataOUT;
-                return lnresult;
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -24,6 +24,7 @@ namespace KEdObDiaBD.Tests
         readonly KEdObDia server = new KEdObDia();
         readonly IKEdObDia client;
         readonly IAppServer midas;
+        const string Inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KEdObDiaTests()
         {
@@ -130,6 +131,12 @@ namespace KEdObDiaBD.Tests
 
             Assert.Equal("Delta is not a data packet", midas.AS_ApplyUpdates("dspEmpleados", "x", 0, out errors, ref ownerData));
             Assert.Equal(1, errors);
+
+            // The server may have applied the delta before the channel dropped, so it is not sent again.
+            int logins = LoginAndDropChannel("ana");
+            Assert.EndsWith(Inactividad, Assert.Throws<COMException>(
+                () => midas.AS_ApplyUpdates("dspEmpleados", packet, 0, out errors, ref ownerData)).Message);
+            Assert.Equal(logins, AppServer.AppServer.Logins);
         }
 
         [Fact]
@@ -206,6 +213,12 @@ namespace KEdObDiaBD.Tests
 
             Assert.Equal(0, client.EjecutarSQL(new object[] { " " }, out dataOut, out error));
             Assert.Equal("The statement is empty", error);
+
+            // The server may have run the statement before the channel dropped, so it is not sent again.
+            int logins = LoginAndDropChannel("ana");
+            Assert.EndsWith(Inactividad, Assert.Throws<COMException>(
+                () => client.EjecutarSQL(new object[] { "update 1" }, out dataOut, out error)).Message);
+            Assert.Equal(logins, AppServer.AppServer.Logins);
         }
 
         [Fact]
@@ -222,9 +235,9 @@ namespace KEdObDiaBD.Tests
         public void DroppedChannel_RetryingCallReconnectsAndReplaysLogin()
         {
             int logins = LoginAndDropChannel("ana");
-            object dataOut;
-            string error;
-            Assert.Equal(1, client.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
+            int recsOut;
+            object parameters = "", ownerData = null;
+            Assert.IsType<byte[]>(midas.AS_GetRecords("dspCargos", -1, out recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Equal(logins + 1, AppServer.AppServer.Logins);
         }
 
@@ -243,7 +256,7 @@ namespace KEdObDiaBD.Tests
         {
             int logins = LoginAndDropChannel("ana");
             object dataOut;
-            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
+            Assert.EndsWith(Inactividad,
                 Assert.Throws<COMException>(() => client.Generic(new object[] { 1 }, out dataOut)).Message);
             object parameters = "", ownerData = null;
             Assert.Throws<COMException>(() => midas.AS_Execute("dspCargos", "", ref parameters, ref ownerData));
