@@ -332,8 +332,9 @@ namespace
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the channel without closing the old one. Reconnects made by
-            // InicializaServer also go through here.
+            // Each call aborts the channel it replaces. Reconnects made by InicializaServer also
+            // go through here.
+            if (com != null) { ((IClientChannel)com).Abort(); }
             com = new ServiceWrapper<IKEdObDiaWCF>(valueA, valueB).Channel;
         }
         public int Generic(object pDataIN, out object pDataOUT)
