@@ -39,8 +39,8 @@ namespace
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // If the channel drops again during this login, ProgramLogin returns 0 instead of
             // throwing, so this check passes and the caller's retry goes straight to the new
             // channel.
@@ -328,14 +328,14 @@ namespace
 
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Each call aborts the channel it replaces. Reconnects made by InicializaServer also
             // go through here.
             if (com != null) { ((IClientChannel)com).Abort(); }
-            com = new ServiceWrapper<IKEdObDiaWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKEdObDiaWCF>(host, port).Channel;
         }
         public int Generic(object pDataIN, out object pDataOUT)
         {

@@ -17,7 +17,7 @@ namespace KEdObDiaBD
         /// <summary>
         /// Must be called first, because it creates the channel that every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         
