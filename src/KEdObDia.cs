@@ -5,15 +5,8 @@ using System.ServiceModel;
 using System.Runtime.InteropServices;
 using Midas;
 
-
-namespace 
-
-    KEdObDiaBD
-
+namespace KEdObDiaBD
 {
-
-    
-
     /// <summary>
     /// COM-visible bridge from the desktop client to the remote service. Every call goes through
     /// the channel held in com, so Set_Appserver must run before any other member, or the first
@@ -569,6 +562,4 @@ namespace
 
         }
     }
-
-
 }
