@@ -460,8 +460,7 @@ namespace KEdObDiaBD
             try
             {
                 Object[] lbDatos = (Object[])pDataIN;
-                int lnresult = com.GenerarRMT(lbDatos);
-                return lnresult;
+                return com.GenerarRMT(lbDatos);
             }
 
             catch (FaultException fe)
